@@ -189,16 +189,16 @@ public class Plugin : MonoBehaviour{
       float radian= angle*Mathf.Deg2Rad;
       float radius= 3;
       Vector3 camPos= new Vector3(radius*Mathf.Sin(radian), 1, radius*Mathf.Cos(radian));
-      __TestCmdList.Add("Camera_SetPosition#"+(int)(camPos.x*1000)
-			+"#"+(int)(camPos.y*1000)
-			+"#"+(int)(camPos.z*1000));
+      __TestCmdList.Add("Camera_SetPosition#"+(int)(camPos.x*Iop_FScale)
+			+"#"+(int)(camPos.y*Iop_FScale)
+			+"#"+(int)(camPos.z*Iop_FScale));
       __TestCmdList.Add("Camera_SetOrientation#"+0
-			+"#"+(int)((180+angle)*1000)
+			+"#"+(int)((180+angle)*Iop_FScale)
 			+"#"+0);
       angle= Mathf.Repeat(Time.time, 2.5f)/2.5f*360;
       __TestCmdList.Add("Posture_LoadDefault");
       int ijnt= 2;
-      __TestCmdList.Add("Joint_ModOrientationEx#"+ijnt+"#"+1+"#PstMod#"+(int)(angle*1000)+"#"+0+"#"+0);
+      __TestCmdList.Add("Joint_ModOrientationEx#"+ijnt+"#"+1+"#PstMod#"+(int)(angle*Iop_FScale)+"#"+0+"#"+0);
     }
     int NumRemaining= __TestCmdList.Count;
     if(NumCmds < NumRemaining) return (string)__TestCmdList[NumCmds];
