@@ -197,8 +197,7 @@ public class Plugin : MonoBehaviour{
 			+"#"+0);
       angle= Mathf.Repeat(Time.time, 2.5f)/2.5f*360;
       __TestCmdList.Add("Posture_LoadDefault");
-      int ijnt= 2;
-      __TestCmdList.Add("Joint_ModOrientationEx#"+ijnt+"#"+1+"#PstMod#"+(int)(angle*Iop_FScale)+"#"+0+"#"+0);
+      __TestCmdList.Add("Joint_ModOrientationEx#"+Postur.iSpin+"#"+1+"#PstMod#"+(int)(angle*Iop_FScale)+"#"+0+"#"+0);
     }
     int NumRemaining= __TestCmdList.Count;
     if(NumCmds < NumRemaining) return (string)__TestCmdList[NumCmds];
