@@ -190,7 +190,7 @@ public class Postur : MonoBehaviour{
   private void Joint_ModPositionEx(string[] CArgs){
     int IdJt= System.Convert.ToInt32(CArgs[1]);
     // Field 2 chooses world space when it is not 0, local space when it is 0.
-    bool bWorld= ( System.Convert.ToInt32(CArgs[2]) != 0 ? true : false );
+    bool bWorld= System.Convert.ToInt32(CArgs[2]) != 0;
     string Pos0= CArgs[3];
     Vector3 Pos1= new Vector3(System.Convert.ToInt32(CArgs[4])/(float)Iop_FScale,
 			      System.Convert.ToInt32(CArgs[5])/(float)Iop_FScale,
@@ -209,7 +209,7 @@ public class Postur : MonoBehaviour{
   }
   private void Joint_ModOrientationEx(string[] CArgs){
     int IdJt= System.Convert.ToInt32(CArgs[1]);
-    bool bWorld= ( System.Convert.ToInt32(CArgs[2]) != 0 ? true : false );
+    bool bWorld= System.Convert.ToInt32(CArgs[2]) != 0;
     string Rot0= CArgs[3];
     Vector3 Rot1= new Vector3(System.Convert.ToInt32(CArgs[4])/(float)Iop_FScale,
 			      System.Convert.ToInt32(CArgs[5])/(float)Iop_FScale,
@@ -260,7 +260,7 @@ public class Postur : MonoBehaviour{
   }
   private void Joint_ModRotationEx(string[] CArgs){
     int IdJt= System.Convert.ToInt32(CArgs[1]);
-    bool bWorld= ( System.Convert.ToInt32(CArgs[2]) != 0 ? true : false );
+    bool bWorld= System.Convert.ToInt32(CArgs[2]) != 0;
     string Rot0= CArgs[3];
     // The quaternion is used as sent, with no normalisation, so the host must send unit x,y,z,w
     // values times 1000. For example, 0#0#0#1000 is identity.
