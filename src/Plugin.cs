@@ -58,7 +58,7 @@ public class Plugin : MonoBehaviour{
 	}
 	// A fresh copy is made because LazyStart deactivates the scene originals, so the copy needs
 	// SetActive(true).
-	ModelObject= Instantiate(AllModels[nModel].gameObject);
+	ModelObject= Instantiate(AllModels[nModel]);
 	ModelObject.SetActive(true);
 	ModelIndex = nModel;
       }

@@ -55,7 +55,6 @@ namespace UnityEngine{
     public bool activeSelf{ get; internal set; }= true;
     internal bool activeInHierarchy{ get{ return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
     public Transform transform{ get{ return (Transform)Components[0]; } }
-    public GameObject gameObject{ get{ return this; } }
 
     public GameObject(string name){
       this.name= name;
