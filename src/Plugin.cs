@@ -86,8 +86,8 @@ public class Plugin : MonoBehaviour{
       return true;
     }
     if(cmd == "Camera_SetPerspectFov"){
-      float size= System.Convert.ToInt32(CArgs[1])/(float)Iop_FScale;
-      MainCamera.GetComponent<Camera>().fieldOfView= size;
+      float fov= System.Convert.ToInt32(CArgs[1])/(float)Iop_FScale;
+      MainCamera.GetComponent<Camera>().fieldOfView= fov;
       return true;
     }
     return false;
